@@ -113,7 +113,6 @@ namespace Setup
                         for (int i = 0; i < Files.Count; i++)
                         {
                             FileNmae = pro[0].MainModule.FileName.TrimEnd(trim);
-                            FileNmae = FileNmae.Substring(0, FileNmae.Length - 1);
                             // This keeps everything up to and including the last backslash,
                             // leaving the running module's folder as the copy target.
                             FileNmae = FileNmae.Substring(0, FileNmae.LastIndexOf('\\') + 1);
