@@ -41,6 +41,8 @@ run job UnInstall.exe > /dev/null 2>&1
   cd "$work/job" && [ -d '\ObnoTix' ] && [ ! -e '\ObnoTix/ObnoTixDiv.appref-ms' ] &&
   [ "$(iconv -f GB2312 -t UTF-8 '\UnObnoTix.bat')" = $'cd "\\"\ndel /f /q ObnoTix \nRMDIR /s /q ObnoTix \ndel /f /q UnObnoTix.bat ' ]
 ); check "UnInstall removes the deployment's shortcut and writes the batch file" $?
+scratch gone < /dev/null && run gone UnInstall.exe > /dev/null 2>&1
+[ -f "$work/gone/\\UnObnoTix.bat" ]; check "UnInstall with the Start-menu folder already gone goes on to the batch file" $?
 
 default='<configuration><RunFile id="0" name="ObnoTixDivDeploy.application" Process="ObnoTixDiv" /></configuration>'
 scratch args <<< "$default"

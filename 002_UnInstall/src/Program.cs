@@ -24,9 +24,9 @@ namespace UnInstall
 
             string swpath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
             if (!swpath.EndsWith(@"\")) { swpath += @"\"; }
-            // Directory.GetFiles throws if the ObnoTix folder is already gone, so that case never
-            // reaches the cleanup below; an empty result means the uninstall removed the shortcut.
-            string[] files = Directory.GetFiles(swpath + @"ObnoTix", "EaseOK超级分班软件.appref-ms");
+            // A missing ObnoTix folder counts as an empty result; an empty result means the
+            // uninstall removed the shortcut.
+            string[] files = Directory.Exists(swpath + @"ObnoTix") ? Directory.GetFiles(swpath + @"ObnoTix", "EaseOK超级分班软件.appref-ms") : new string[0];
             if (files.Length == 0)
             {
                 string p = swpath + @"UnObnoTix.bat";
