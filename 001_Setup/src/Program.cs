@@ -58,7 +58,7 @@ namespace Setup
                 string FileNmae = "";
                 List<string> Files = new List<string>();
                 List<string> ShortCutFiles = new List<string>();
-                XmlNodeList lists = doc.SelectSingleNode("configuration").ChildNodes;
+                XmlNodeList lists = doc.SelectSingleNode("configuration").SelectNodes("*");
 
                 foreach (XmlNode node in lists)
                 {
