@@ -3,7 +3,7 @@
 # scratch folder of its own with the stand-ins of stubs/ on PATH (see shared/HOST.md).
 cd "$(dirname "$0")/.." || exit 1
 root=$PWD
-dotnet build -nologo -v q 001_Setup/Setup.csproj && dotnet build -nologo -v q 002_UnInstall/UnInstall.csproj || exit 1
+dotnet build -nologo -v q Setup/Setup.csproj && dotnet build -nologo -v q UnInstall/UnInstall.csproj || exit 1
 work=$(mktemp -d)
 passed=0 failed=0
 check() { if [ "$2" = 0 ]; then passed=$((passed + 1)); echo "ok   $1"; else failed=$((failed + 1)); echo "FAIL $1"; fi; }
