@@ -23,8 +23,7 @@ namespace Setup
                     //在桌面上不存在快捷方式时才新建
                     for (int i = 0; i < shortCutFiles.Length; i++)
                     {
-                        string s = shortCutFiles[i];
-                        FileInfo fi = new FileInfo(s);
+                        FileInfo fi = new FileInfo(shortCutFiles[i]);
                         if (!File.Exists(desktopPath + fi.Name))
                         {
                             fi.CopyTo(desktopPath + fi.Name);
@@ -38,24 +37,24 @@ namespace Setup
         {
             // Setup runs only when the single argument is exactly "-install"; any other argument
             // list exits without doing anything.
-            if (args.Length.Equals(1) && args[0].Equals("-install"))
+            if (args.Length == 1 && args[0].Equals("-install"))
             {
                 string FileName = @"SetupConfig.xml";
                 if (!File.Exists(FileName)) { return; }
-                startPath = Environment.GetFolderPath(System.Environment.SpecialFolder.Programs);
+                startPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
                 // A trailing backslash is ensured so the folder name can be appended directly; the
                 // folder itself gets no trailing backslash, so later joins add one.
                 if (!startPath.EndsWith(@"\")) { startPath += @"\"; }
                 startPath += "ObnoTix";
 
-                desktopPath = Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+                desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 // The desktop path ends with a backslash so file names can be appended directly.
                 if (!desktopPath.EndsWith(@"\")) { desktopPath += @"\"; }
                 //解析Xml里面的程序名称，运行程序，等待程序运行完成，获得Xml里面的Process名称，再次运行程序，等待程序运行完成，复制文件，完成
                 XmlDocument doc = new XmlDocument();
                 doc.Load(FileName);
+                string InstallerName = "";
                 string ProcessName = "";
-                string FileNmae = "";
                 List<string> Files = new List<string>();
                 List<string> ShortCutFiles = new List<string>();
                 XmlNodeList lists = doc.SelectSingleNode("configuration").SelectNodes("*");
@@ -68,8 +67,8 @@ namespace Setup
                     // wins.
                     if (xe.Name.Equals("RunFile") && xe.GetAttribute("id") == "0")
                     {
-                        ProcessName = xe.GetAttribute("name");
-                        FileNmae = xe.GetAttribute("Process");
+                        InstallerName = xe.GetAttribute("name");
+                        ProcessName = xe.GetAttribute("Process");
                     }
                     else if (xe.Name.Equals("CopyFile"))
                     {
@@ -83,42 +82,42 @@ namespace Setup
 
                 // Both the installer path and the process name are required; if either is missing,
                 // nothing is installed or copied.
-                if (ProcessName != "" && FileNmae != "")
+                if (InstallerName != "" && ProcessName != "")
                 {
                     Console.WriteLine("正在执行安装程序......");
                     Process p = new Process();
-                    p.StartInfo.FileName = ProcessName;
+                    p.StartInfo.FileName = InstallerName;
                     p.Start();
                     p.WaitForExit();
-                    Process[] pro = Process.GetProcessesByName(FileNmae);
+                    Process[] processes = Process.GetProcessesByName(ProcessName);
                     // The first lookup plus up to 119 more, about one second apart, gives the
                     // installed application roughly two minutes to appear.
-                    for (int i = 1; pro.Length == 0 && i < 120; i++)
+                    for (int i = 1; processes.Length == 0 && i < 120; i++)
                     {
-                        System.Threading.Thread.Sleep(1000);
-                        pro = Process.GetProcessesByName(FileNmae);
+                        Thread.Sleep(1000);
+                        processes = Process.GetProcessesByName(ProcessName);
                     }
                     Console.WriteLine("安装程序执行完成");
                     CreateDesktopShortCut();
 
-                    string exeName = FileNmae + ".exe";
+                    string exeName = ProcessName + ".exe";
                     // Unused slots stay '\0', so TrimEnd strips any trailing run of those
                     // characters or of the exe name's characters, not the exact suffix.
                     char[] trim = new char[255];
                     exeName.CopyTo(0, trim, 0, exeName.Length);
 
-                    if (pro.Length > 0)
+                    if (processes.Length > 0)
                     {
                         Console.WriteLine("开始拷贝文件");
                         for (int i = 0; i < Files.Count; i++)
                         {
-                            FileNmae = pro[0].MainModule.FileName.TrimEnd(trim);
+                            string AppFolder = processes[0].MainModule.FileName.TrimEnd(trim);
                             // This keeps everything up to and including the last backslash,
                             // leaving the running module's folder as the copy target.
-                            FileNmae = FileNmae.Substring(0, FileNmae.LastIndexOf('\\') + 1);
+                            AppFolder = AppFolder.Substring(0, AppFolder.LastIndexOf('\\') + 1);
                             // Existing files are overwritten, and each source name is reused as a
                             // relative name under the target folder.
-                            File.Copy(Files[i], FileNmae + Files[i], true);
+                            File.Copy(Files[i], AppFolder + Files[i], true);
                         }
                         for (int i = 0; i < ShortCutFiles.Count; i++)
                         {
@@ -131,7 +130,7 @@ namespace Setup
                         Console.WriteLine("文件拷贝完成");
                     }
                     else
-                        Console.WriteLine(FileNmae + " Process not found!");
+                        Console.WriteLine(ProcessName + " Process not found!");
                 }
             }
         }
